@@ -34,7 +34,7 @@ namespace CFH_SkyPlugin
 
         public CFH_DataView(string hygrometerNumber, string preFltDetSig, string preFltSpecular)
         {
-            TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true };
+            TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, Dock = DockStyle.Fill };
             for (int i = 0; i < values.Length; i++)
             {
                 values[i] = new Label { AutoSize = true };
@@ -42,7 +42,7 @@ namespace CFH_SkyPlugin
                 table.Controls.Add(values[i]);
             }
             Controls.Add(table);
-            AutoSize = true;
+            Dock = DockStyle.Fill;
             SetValues(0, hygrometerNumber, preFltDetSig, preFltSpecular);
         }
 

@@ -24,8 +24,9 @@ namespace CFH_Host
             Console.WriteLine("{0}: {1}", plugin.InstrumentName, plugin.InstrumentDescription);
 
             Form settings = new Form { Text = "CFH settings", AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
-            settings.Controls.Add(plugin.GetConfigPanel());
-            plugin.GetConfigPanel().Dock = DockStyle.Fill;
+            Panel config = plugin.GetConfigPanel();
+            config.Dock = DockStyle.Fill;
+            settings.Controls.Add(config);
             Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
             settings.Controls.Add(ok);
             settings.AcceptButton = ok;

@@ -24,7 +24,7 @@ public class CFH_SkyTests
         Packet("01", "FD0000140A00"), //Cal B 20, AD630 offset 2560 * 5 / 6553600 = 0.001953125
         Packet("01", "FC00001E6000"), //Cal C 30, detector signal 24576 * 5 / 65536 = 1.875
         Packet("01", "FB000028F000"), //Cal D 40, setpoint temperature -4096 / 655.36 = -6.25
-        Packet("01", "FA0012340000"), //PIC version 1234 / 1000
+        Packet("01", "FA0004D20000"), //PIC version 0x4D2 = 1234 / 1000
     };
     const string Row = ", -21.250, 2.50000, 33.230, 15.000"; //optics 53.23 - 2048 * 10 / 1024, battery 512 * 30 / 1024
 

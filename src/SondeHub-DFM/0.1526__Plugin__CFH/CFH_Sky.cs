@@ -192,7 +192,7 @@ namespace CFH_SkyPlugin
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 case 0xFA:
-                    PICVers = 0.001 * (double)ushort.Parse(packet.Substring(12, 6));
+                    PICVers = 0.001 * (double)PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 default:

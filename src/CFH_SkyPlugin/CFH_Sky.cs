@@ -158,48 +158,48 @@ namespace CFH_SkyPlugin
             {
                 case 0xFF:
                     SerNo = PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
-                    CodeV = 0.001 * (double)(UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4));
-                    OptT = 53.23 - (double)PKT2 * (10.0 / 1024.0);
-                    BatV = (double)PKT3 * (30.0 / 1024.0);
+                    CodeV = 0.001 * (UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4));
+                    OptT = 53.23 - PKT2 * (10.0 / 1024.0);
+                    BatV = PKT3 * (30.0 / 1024.0);
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 case 0xFE:
                     CalA = PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
-                    SpecSP = (double)((UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4))) * (5.0 / 65536.0);
-                    OptT = 53.23 - (double)PKT2 * (10.0 / 1024.0);
-                    BatV = (double)PKT3 * (30.0 / 1024.0);
+                    SpecSP = (UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4)) * (5.0 / 65536.0);
+                    OptT = 53.23 - PKT2 * (10.0 / 1024.0);
+                    BatV = PKT3 * (30.0 / 1024.0);
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 case 0xFD:
                     CalB = PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
-                    ADOffs = (double)((UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4))) * (5.0 / 6553600.0);
-                    OptT = 53.23 - (double)PKT2 * (10.0 / 1024.0);
-                    BatV = (double)PKT3 * (30.0 / 1024.0);
+                    ADOffs = (UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4)) * (5.0 / 6553600.0);
+                    OptT = 53.23 - PKT2 * (10.0 / 1024.0);
+                    BatV = PKT3 * (30.0 / 1024.0);
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 case 0xFC:
                     CalC = PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
-                    DetSig = (double)((UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4))) * (5.0 / 65536.0);
-                    OptT = 53.23 - (double)PKT2 * (10.0 / 1024.0);
-                    BatV = (double)PKT3 * (30.0 / 1024.0);
+                    DetSig = (UInt16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4)) * (5.0 / 65536.0);
+                    OptT = 53.23 - PKT2 * (10.0 / 1024.0);
+                    BatV = PKT3 * (30.0 / 1024.0);
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 case 0xFB:
                     CalD = PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
-                    SPTemp = (double)((Int16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4))) / 655.36;
-                    OptT = 53.23 - (double)PKT2 * (10.0 / 1024.0);
-                    BatV = (double)PKT3 * (30.0 / 1024.0);
+                    SPTemp = (Int16)PluginHelper.IntFromMSBHexString(packet.Substring(18, 4)) / 655.36;
+                    OptT = 53.23 - PKT2 * (10.0 / 1024.0);
+                    BatV = PKT3 * (30.0 / 1024.0);
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 case 0xFA:
-                    PICVers = 0.001 * (double)PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
+                    PICVers = 0.001 * PluginHelper.IntFromMSBHexString(packet.Substring(12, 6));
                     ReoutputCSVMetadataAndRawconfig();
                     break;
                 default:
-                    MirT = (double)PKT0 * 11.32488250732421875e-6 - 140;
-                    DetS = (double)PKT1 * (5.0 / 16777216.0);
-                    OptT = 53.23 - (double)PKT2 * (10.0 / 1024.0);
-                    BatV = (double)PKT3 * (30.0 / 1024.0);
+                    MirT = PKT0 * 11.32488250732421875e-6 - 140;
+                    DetS = PKT1 * (5.0 / 16777216.0);
+                    OptT = 53.23 - PKT2 * (10.0 / 1024.0);
+                    BatV = PKT3 * (30.0 / 1024.0);
                     break;
 
             }

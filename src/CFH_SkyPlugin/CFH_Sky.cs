@@ -233,7 +233,7 @@ namespace CFH_SkyPlugin
             string CFH_CalB = CalB.ToString();
             string CFH_CalC = CalC.ToString();
             string CFH_CalD = CalD.ToString();
-            string CFH_DataSignal = DetSig.ToString();
+            string CFH_DetectorSignal = DetSig.ToString();
             string CFH_SpecSP = SpecSP.ToString();
             string CFH_Reflect = CFH_Reflectivity.ToString();
             string CFH_SPTemp = SPTemp.ToString();
@@ -250,7 +250,7 @@ namespace CFH_SkyPlugin
             xmlWriter.WriteElementString("CFH_CalB", CFH_CalB);
             xmlWriter.WriteElementString("CFH_CalC", CFH_CalC);
             xmlWriter.WriteElementString("CFH_CalD", CFH_CalD);
-            xmlWriter.WriteElementString("CFH_DetectorSignal", CFH_DataSignal);
+            xmlWriter.WriteElementString("CFH_DetectorSignal", CFH_DetectorSignal);
             xmlWriter.WriteElementString("CFH_SpecularSetpoint", CFH_SpecSP);
             xmlWriter.WriteElementString("CFH_Reflectivity", CFH_Reflect);
             xmlWriter.WriteElementString("CFH_SetpointTemperature", CFH_SPTemp);
